@@ -373,13 +373,13 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 {
                     dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripTime"] = strTime[0].ToString();
                     dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["Distance"] = strDistance[0].ToString();
-                    // Trip cost is distance times the RatePerKM of row i, e.g. 12.4 km at 10 per
-                    // km gives 124.
-                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripCost"] = Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i]["RatePerKM"].ToString());
+                    // Trip cost is distance times the RatePerKM of the vehicle's own row, e.g.
+                    // 12.4 km at 10 per km gives 124.
+                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripCost"] = Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["RatePerKM"].ToString());
                     dsRouteOptimizationDetails.Tables[1].Rows[i + 1].AcceptChanges();
                     dsRouteOptimizationDetails.Tables[1].AcceptChanges();
                     totalDist += Convert.ToDouble(strDistance[0].ToString());
-                    totalCost += Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i]["RatePerKM"].ToString());
+                    totalCost += Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["RatePerKM"].ToString());
                 }
             }
             else
