@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Linq;
 using MySqlConnector;
 
 namespace BusinessFacade
@@ -57,7 +58,7 @@ namespace BusinessFacade
         {
             dtLoginDetails = Fill("SELECT u.UserId, u.UserName, u.UserGroupId, u.OrgId FROM UserSessions s"
                 + " JOIN Users u ON u.UserId = s.UserId WHERE s.SessionId = @SessionId",
-                new MySqlParameter[0], new MySqlParameter("@SessionId", sessionId)).Tables[0];
+                new MySqlParameter("@SessionId", sessionId)).Tables[0];
         }
 
         /// <summary>
@@ -81,18 +82,16 @@ namespace BusinessFacade
         static DataSet Fill(string sql, TimeSpan? shiftIn, TimeSpan? shiftOut, DateTime shiftDate, string tripMode, long orgId,
             params MySqlParameter[] filters)
         {
-            DataSet ds = Fill(sql, filters, new MySqlParameter("@ShiftIn", (object)shiftIn ?? DBNull.Value),
+            return Fill(sql, filters.Concat(new[] { new MySqlParameter("@ShiftIn", (object)shiftIn ?? DBNull.Value),
                 new MySqlParameter("@ShiftOut", (object)shiftOut ?? DBNull.Value), new MySqlParameter("@ShiftDate", shiftDate.Date),
-                new MySqlParameter("@TripMode", tripMode), new MySqlParameter("@OrgId", orgId));
-            return ds;
+                new MySqlParameter("@TripMode", tripMode), new MySqlParameter("@OrgId", orgId) }).ToArray());
         }
 
-        static DataSet Fill(string sql, MySqlParameter[] filters, params MySqlParameter[] parameters)
+        static DataSet Fill(string sql, params MySqlParameter[] parameters)
         {
             using (MySqlConnection connection = Connect())
             using (MySqlCommand command = new MySqlCommand(sql, connection))
             {
-                command.Parameters.AddRange(filters);
                 command.Parameters.AddRange(parameters);
                 DataSet ds = new DataSet();
                 new MySqlDataAdapter(command).Fill(ds);
