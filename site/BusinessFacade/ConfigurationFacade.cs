@@ -15,6 +15,9 @@ namespace BusinessFacade
             + " WHERE e.OrgId = @OrgId AND r.ShiftDate = @ShiftDate AND r.TripMode = @TripMode"
             + " AND (@ShiftIn IS NULL OR r.ShiftIn = @ShiftIn) AND (@ShiftOut IS NULL OR r.ShiftOut = @ShiftOut)";
 
+        // The same shift, its employees with the vehicles they are allocated to.
+        static readonly string AllocatedFilter = ShiftFilter.Replace(" WHERE", " JOIN Vehicles v ON v.VehicleId = r.VehicleId WHERE");
+
         /// <summary>
         /// The employees rostered for that date, shift and trip mode; a null shift time means any.
         /// </summary>
@@ -41,10 +44,10 @@ namespace BusinessFacade
         {
             return Fill("SELECT @ShiftDate AS ShiftDate, @ShiftIn AS ShiftIn, @ShiftOut AS ShiftOut, @TripMode AS TripMode;"
                 + " SELECT DISTINCT v.VehicleId, v.RatePerKM, CAST(NULL AS CHAR) AS TripTime, CAST(NULL AS CHAR) AS Distance,"
-                + " CAST(NULL AS CHAR) AS TripCost, CAST(NULL AS CHAR) AS VehicleStartTime" + ShiftFilter.Replace(" WHERE", " JOIN Vehicles v ON v.VehicleId = r.VehicleId WHERE")
+                + " CAST(NULL AS CHAR) AS TripCost, CAST(NULL AS CHAR) AS VehicleStartTime" + AllocatedFilter
                 + " ORDER BY v.VehicleId;"
                 + " SELECT r.VehicleId, r.EmployeeId, e.Latitude, e.Longitude, v.StartLatitude AS FromLatitude, v.StartLongitude AS FromLongitude,"
-                + " r.SequenceNo, CAST(NULL AS CHAR) AS EmpDistance, CAST(NULL AS CHAR) AS PickupTime" + ShiftFilter.Replace(" WHERE", " JOIN Vehicles v ON v.VehicleId = r.VehicleId WHERE")
+                + " r.SequenceNo, CAST(NULL AS CHAR) AS EmpDistance, CAST(NULL AS CHAR) AS PickupTime" + AllocatedFilter
                 + " ORDER BY r.VehicleId, r.SequenceNo;"
                 + " SELECT MorningPeakFrom, MorningPeakTo, EveningPeakFrom, EveningPeakTo, PeakSpeed, NonPeakSpeed,"
                 + " CAST(NULL AS CHAR) AS TotalDistance, CAST(NULL AS CHAR) AS TotalCost FROM Organisations WHERE OrgId = @OrgId",
