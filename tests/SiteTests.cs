@@ -96,6 +96,13 @@ public class SiteTests
     }
 
     [Fact]
+    public void ReportPdfNamesAReportStoredWithoutAFileNameReport()
+    {
+        var browser = new Browser().Get("/StoreReport.aspx?content=%25PDF-1.4%20trips").Get("/Forms/ReportPDF.aspx");
+        Assert.Equal(("inline", "Report"), Disposition(browser));
+    }
+
+    [Fact]
     public void ReportPdfWritesNothingOnceTheStoredReportIsSent()
     {
         var browser = Report("Trips.pdf").Get("/Forms/ReportPDF.aspx");
