@@ -119,12 +119,11 @@ public class SiteTests
     }
 
     [Fact]
-    public void EmployeeListWithNoTripModeListsNobodyAndLogsTheError()
+    public void NoTripModeListsAndRoutesEveryTripMode()
     {
         var browser = EmployeeList(tripMode: "");
-        Assert.Empty(browser.Rows("gvEmpDetails"));
-        var log = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "../../../../site/App_Data/site.log"));
-        Assert.Contains(log, line => line.Contains(browser.SessionId + "- Error in Route Planning page"));
+        Assert.Equal(6, browser.Rows("gvEmpDetails").Count);
+        Assert.Contains("ConstructList('1,", browser.Post(Page, Shift("08", "", "btnGetRouteOptimization", "Get Route Optimization")).Html);
     }
 
     [Fact]

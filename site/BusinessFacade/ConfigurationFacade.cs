@@ -12,14 +12,14 @@ namespace BusinessFacade
     public static class ConfigurationFacade
     {
         const string ShiftFilter = " FROM ShiftRoster r JOIN Employees e ON e.EmployeeId = r.EmployeeId"
-            + " WHERE e.OrgId = @OrgId AND r.ShiftDate = @ShiftDate AND r.TripMode = @TripMode"
+            + " WHERE e.OrgId = @OrgId AND r.ShiftDate = @ShiftDate AND (@TripMode IS NULL OR r.TripMode = @TripMode)"
             + " AND (@ShiftIn IS NULL OR r.ShiftIn = @ShiftIn) AND (@ShiftOut IS NULL OR r.ShiftOut = @ShiftOut)";
 
         // The same shift, its employees with the vehicles they are allocated to.
         static readonly string AllocatedFilter = ShiftFilter.Replace(" WHERE", " JOIN Vehicles v ON v.VehicleId = r.VehicleId WHERE");
 
         /// <summary>
-        /// The employees rostered for that date, shift and trip mode; a null shift time means any.
+        /// The employees rostered for that date, shift and trip mode; a null shift time or trip mode means any.
         /// </summary>
         public static DataSet GetShiftEmployees(TimeSpan? shiftIn, TimeSpan? shiftOut, DateTime shiftDate,
             long? employeeId, string employeeName, long? vehicleId, string tripMode, long orgId)

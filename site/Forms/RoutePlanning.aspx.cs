@@ -208,7 +208,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                     null,
                     null,
                     null,
-                    ViewState["TripMode"].ToString(),
+                    (string)ViewState["TripMode"],
                     Convert.ToInt64(ViewState["OrgId"].ToString())
                     );
 
@@ -218,7 +218,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 // Stored so the restore branch above can rebuild the same selection later.
                 Session["RouteEmployeeDetails"] = ViewState["ShiftIn"].ToString() + "#" + ViewState["ShiftinMinutes"].ToString() + "#" + 
                     ViewState["ShiftOut"].ToString() + "#" + ViewState["ShiftoutMinutes"].ToString() + "#" + ViewState["ShiftDate"].ToString() + "#" 
-                    +ViewState["TripMode"].ToString();
+                    +ViewState["TripMode"];
                 Session["RouteEmployees"] = dsEmployeeDetails;
 
         }
@@ -653,7 +653,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 ViewState["ShiftIn"].ToString() == "Hr" ? (TimeSpan?)null : TimespanFormat(Convert.ToInt32(ViewState["ShiftIn"].ToString()), Convert.ToInt32(ViewState["ShiftinMinutes"].ToString())),
                 ViewState["ShiftOut"].ToString() == "Hr" ? (TimeSpan?)null : TimespanFormat(Convert.ToInt32(ViewState["ShiftOut"].ToString()), Convert.ToInt32(ViewState["ShiftoutMinutes"].ToString())),
                 DateTime.ParseExact(ViewState["ShiftDate"].ToString(), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
-                ViewState["TripMode"].ToString(),
+                (string)ViewState["TripMode"],
                 Convert.ToInt64(ViewState["OrgId"].ToString())
                 );
 
