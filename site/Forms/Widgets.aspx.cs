@@ -44,15 +44,15 @@ public partial class Forms_Widgets : System.Web.UI.Page
             // number, so "column_2" saves column 2. The value must contain at least one
             // underscore.
             string[] Column = sColumn.Split(new Char[] { '_' });
-            int iColumn = Convert.ToInt32(Column[1].ToString());
+            int iColumn = Convert.ToInt32(Column[1]);
             // Convert.ToInt32 turns a missing (null) parameter into 0, so an absent order or
             // collapsed value is saved as 0.
-            int sOrder = Convert.ToInt32(Request.QueryString["order"]);
-            int sCollapsed = Convert.ToInt32(Request.QueryString["collapsed"]);
+            int iOrder = Convert.ToInt32(Request.QueryString["order"]);
+            int iCollapsed = Convert.ToInt32(Request.QueryString["collapsed"]);
 
             string sId = Request.QueryString["id"];
 
-            ConfigurationFacade.SaveWidgets(UserId, iColumn, sOrder, sCollapsed, sId);
+            ConfigurationFacade.SaveWidgets(UserId, iColumn, iOrder, iCollapsed, sId);
 
         }
     }        
