@@ -298,7 +298,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
             string[] strStop = strStops.Split(new string[] { "#" }, StringSplitOptions.None);
             int SeqNo = 0;
             int count = 0;
-            foreach (string strDet1 in strStop)
+            foreach (string strStopDetail in strStop)
             {
 
                 // The first entry of each vehicle group is its starting point, not an employee
@@ -309,14 +309,14 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                     continue;
                 }
 
-                string[] str1 = strDet1.Split(new string[] { "," }, StringSplitOptions.None);
+                string[] strStopFields = strStopDetail.Split(new string[] { "," }, StringSplitOptions.None);
 
                 DataRow dr = dtseqorder.NewRow();
-                dr["VehicleId"] = Convert.ToInt64(str1[0].ToString());
-                dr["Latitude"] = Convert.ToDouble(str1[1].ToString());
-                dr["Longitude"] = Convert.ToDouble(str1[2].ToString());
+                dr["VehicleId"] = Convert.ToInt64(strStopFields[0].ToString());
+                dr["Latitude"] = Convert.ToDouble(strStopFields[1].ToString());
+                dr["Longitude"] = Convert.ToDouble(strStopFields[2].ToString());
                 dr["SeqNo"] = SeqNo;
-                dr["Distance"] = Convert.ToDouble(str1[3].ToString());
+                dr["Distance"] = Convert.ToDouble(strStopFields[3].ToString());
 
                 dtseqorder.Rows.Add(dr);
                 SeqNo++;
@@ -546,10 +546,9 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
     /// <summary>
     /// Converts the given time to TimeSpan Format.
     /// </summary>
-    public TimeSpan TimespanFormat(int time, int minutes)
+    public TimeSpan TimespanFormat(int hours, int minutes)
     {
-        TimeSpan hours = new TimeSpan(time, minutes, 0);
-        return hours;
+        return new TimeSpan(hours, minutes, 0);
     }
 
     /// <summary>
@@ -666,7 +665,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 dsRouteOptimizationDetails.Tables[2].DefaultView.Sort = "VehicleId ASC";
 
                 ViewState["tspVehicleId"] = null;
-                string strstring = string.Empty;
+                string strStopDetail = string.Empty;
 
                 for (int x = 0; x < dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows.Count; x++)
                 {
@@ -675,17 +674,17 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                     if (ViewState["tspVehicleId"] == null)
                     {
                         ViewState["tspVehicleId"] = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString();
-                        strstring = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString() + ","
+                        strStopDetail = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString() + ","
                             + dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["FromLatitude"].ToString() + "," +
                             dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["FromLongitude"].ToString() + "#";
-                        sb.Append(strstring);
+                        sb.Append(strStopDetail);
                     }
                     if (ViewState["tspVehicleId"].ToString() == dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString())
                     {
-                        strstring = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString() + ","
+                        strStopDetail = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString() + ","
                        + dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["Latitude"].ToString() + "," +
                        dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["Longitude"].ToString() + "#";
-                        sb.Append(strstring);
+                        sb.Append(strStopDetail);
                     }
                     else
                     {
@@ -693,10 +692,10 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                         // so it is also added as a stop after the new origin.
                         sb.Append("|");
                         ViewState["tspVehicleId"] = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString();
-                        strstring = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString() + ","
+                        strStopDetail = dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["VehicleId"].ToString() + ","
                                + dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["FromLatitude"].ToString() + "," +
                                dsRouteOptimizationDetails.Tables[2].DefaultView.ToTable().Rows[x]["FromLongitude"].ToString() + "#";
-                        sb.Append(strstring);
+                        sb.Append(strStopDetail);
                         x--;
                     }
                 }
