@@ -171,14 +171,13 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 pnlEmployeeDetails.Style.Add("display", "display");
                 btnGetRouteOptimization.Visible = true;
                 string[] EmpDetails= Session["RouteEmployeeDetails"].ToString().Split('#');
-                ddlShiftinTime.SelectedValue = EmpDetails[0].ToString();
-                ddlShiftinTimeMinutes.SelectedValue = EmpDetails[1].ToString();
-                ddlShiftOutTime.SelectedValue = EmpDetails[2].ToString();
-                ddlShiftOutTimeMinutes.SelectedValue = EmpDetails[3].ToString();
-                txtDate.Text =EmpDetails[4].ToString();
-                ddlTripMode.SelectedValue = EmpDetails[5].ToString();
+                ddlShiftinTime.SelectedValue = EmpDetails[0];
+                ddlShiftinTimeMinutes.SelectedValue = EmpDetails[1];
+                ddlShiftOutTime.SelectedValue = EmpDetails[2];
+                ddlShiftOutTimeMinutes.SelectedValue = EmpDetails[3];
+                txtDate.Text =EmpDetails[4];
+                ddlTripMode.SelectedValue = EmpDetails[5];
 
-                dsEmployeeDetails = new DataSet();
                 dsEmployeeDetails = Session["RouteEmployees"] as DataSet;
                 gvEmpDetails.DataSource = dsEmployeeDetails;
                 gvEmpDetails.DataBind();
@@ -189,7 +188,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 ViewState["ShiftinMinutes"] = ddlShiftinTimeMinutes.SelectedValue;
                 ViewState["ShiftoutMinutes"] = ddlShiftOutTimeMinutes.SelectedValue;
                 ViewState["ShiftDate"] = txtDate.Text.Trim();
-                ViewState["TripMode"] = String.IsNullOrEmpty(ddlTripMode.SelectedValue) ? (String)null : ddlTripMode.SelectedValue;
+                ViewState["TripMode"] = String.IsNullOrEmpty(ddlTripMode.SelectedValue) ? null : ddlTripMode.SelectedValue;
                 // Cleared so the restore happens only once per return.
                 Session["isBackToRoute"] = null;
             }
@@ -199,7 +198,6 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
         {
             pnlEmployeeDetails.Style.Add("display", "display");
             btnGetRouteOptimization.Visible = true;
-                dsEmployeeDetails = new DataSet();
                 dsEmployeeDetails = BusinessFacade.ConfigurationFacade.GetShiftEmployees
                     (
                     ViewState["ShiftIn"].ToString() == "Hr" ? (TimeSpan?)null : TimespanFormat(Convert.ToInt32(ViewState["ShiftIn"].ToString()), Convert.ToInt32(ViewState["ShiftinMinutes"].ToString())),
@@ -284,7 +282,6 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
     {
         lblProgressStatus.Text = "Updating the save process..";
         lblProgressStatus1.Text = string.Empty;
-        dtseqorder = new DataTable();
         createTable();
 
         string[] strStopsArray;
@@ -312,11 +309,11 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 string[] strStopFields = strStopDetail.Split(new string[] { "," }, StringSplitOptions.None);
 
                 DataRow dr = dtseqorder.NewRow();
-                dr["VehicleId"] = Convert.ToInt64(strStopFields[0].ToString());
-                dr["Latitude"] = Convert.ToDouble(strStopFields[1].ToString());
-                dr["Longitude"] = Convert.ToDouble(strStopFields[2].ToString());
+                dr["VehicleId"] = Convert.ToInt64(strStopFields[0]);
+                dr["Latitude"] = Convert.ToDouble(strStopFields[1]);
+                dr["Longitude"] = Convert.ToDouble(strStopFields[2]);
                 dr["SeqNo"] = SeqNo;
-                dr["Distance"] = Convert.ToDouble(strStopFields[3].ToString());
+                dr["Distance"] = Convert.ToDouble(strStopFields[3]);
 
                 dtseqorder.Rows.Add(dr);
                 SeqNo++;
@@ -335,10 +332,8 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
     /// </summary>
     public void ReorderDataset()
     {
-        dtseqorder = new DataTable();
         dtseqorder = Session["dtSeq"] as DataTable; // To get the resequenced table
 
-        dsRouteOptimizationDetails = new DataSet();
         dsRouteOptimizationDetails = Session["dsRouteDetails"]as DataSet;
 
         string[] distances = hdnDistance.Value.Split('#');
@@ -357,7 +352,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
             // Same trailing-separator rule for the comma list of vehicle ids.
             for (int j = 0; j < arrVehicleId.Length - 1; j++)
             {
-                if (dsRouteOptimizationDetails.Tables[1].Rows[i]["VehicleId"].ToString() == arrVehicleId[j].ToString())
+                if (dsRouteOptimizationDetails.Tables[1].Rows[i]["VehicleId"].ToString() == arrVehicleId[j])
                 {
                     isExVehicleId = true;
                     break;
@@ -371,28 +366,28 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
                 string[] strDistance = strTime[1].Split('k');
                 if (dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripTime"] != null)
                 {
-                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripTime"] = strTime[0].ToString();
-                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["Distance"] = strDistance[0].ToString();
+                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripTime"] = strTime[0];
+                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["Distance"] = strDistance[0];
                     // Trip cost is distance times the RatePerKM of the vehicle's own row, e.g.
                     // 12.4 km at 10 per km gives 124.
-                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripCost"] = Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["RatePerKM"].ToString());
+                    dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["TripCost"] = Convert.ToDouble(strDistance[0]) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["RatePerKM"].ToString());
                     dsRouteOptimizationDetails.Tables[1].Rows[i + 1].AcceptChanges();
                     dsRouteOptimizationDetails.Tables[1].AcceptChanges();
-                    totalDist += Convert.ToDouble(strDistance[0].ToString());
-                    totalCost += Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["RatePerKM"].ToString());
+                    totalDist += Convert.ToDouble(strDistance[0]);
+                    totalCost += Convert.ToDouble(strDistance[0]) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i + 1]["RatePerKM"].ToString());
                 }
             }
             else
             {
                 string[] strTime = distances[i].Split(',');
                 string[] strDistance = strTime[1].Split('k');
-                dsRouteOptimizationDetails.Tables[1].Rows[i]["TripTime"] = strTime[0].ToString();
-                dsRouteOptimizationDetails.Tables[1].Rows[i]["Distance"] = strDistance[0].ToString();
-                dsRouteOptimizationDetails.Tables[1].Rows[i]["TripCost"] = Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i]["RatePerKM"].ToString());
+                dsRouteOptimizationDetails.Tables[1].Rows[i]["TripTime"] = strTime[0];
+                dsRouteOptimizationDetails.Tables[1].Rows[i]["Distance"] = strDistance[0];
+                dsRouteOptimizationDetails.Tables[1].Rows[i]["TripCost"] = Convert.ToDouble(strDistance[0]) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i]["RatePerKM"].ToString());
                 dsRouteOptimizationDetails.Tables[1].Rows[i].AcceptChanges();
                 dsRouteOptimizationDetails.Tables[1].AcceptChanges();
-                totalDist += Convert.ToDouble(strDistance[0].ToString());
-                totalCost += Convert.ToDouble(strDistance[0].ToString()) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i]["RatePerKM"].ToString());
+                totalDist += Convert.ToDouble(strDistance[0]);
+                totalCost += Convert.ToDouble(strDistance[0]) * Convert.ToDouble(dsRouteOptimizationDetails.Tables[1].Rows[i]["RatePerKM"].ToString());
             }
             #endregion
         }
@@ -499,7 +494,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
             }
             // Same start time as written to the vehicle row above; it seeds the pickup chain for
             // this vehicle, each employee's pickup then becomes the base for the next.
-            TimeSpan startTime = new TimeSpan(shiftInTime.Hours, shiftInTime.Minutes - Convert.ToInt32((distance / speed) * 60), 0); ;
+            TimeSpan startTime = new TimeSpan(shiftInTime.Hours, shiftInTime.Minutes - Convert.ToInt32((distance / speed) * 60), 0);
 
             dsRouteOptimizationDetails.Tables[2].DefaultView.RowFilter = "VehicleId='" + vehicleId.ToString() + "'";
             dsRouteOptimizationDetails.Tables[2].DefaultView.Sort = "SequenceNo ASC";
@@ -631,7 +626,7 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
             ViewState["ShiftoutMinutes"] = ddlShiftOutTimeMinutes.SelectedValue;
             ViewState["ShiftDate"] = txtDate.Text.Trim();
             Session["shiftin"] = ddlShiftinTime.SelectedValue + "," + ddlShiftinTimeMinutes.SelectedValue;
-            ViewState["TripMode"] = String.IsNullOrEmpty(ddlTripMode.SelectedValue) ? (String)null : ddlTripMode.SelectedValue; 
+            ViewState["TripMode"] = String.IsNullOrEmpty(ddlTripMode.SelectedValue) ? null : ddlTripMode.SelectedValue; 
             pnlEmployeeDetails.Visible = true;
             BindEmployeeDetails();
             ClearSessionAddRemove();
@@ -647,7 +642,6 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
     {
         try
         {
-            dsRouteOptimizationDetails = new DataSet();
             dsRouteOptimizationDetails = BusinessFacade.ConfigurationFacade.GetRouteOptimization(
                 ViewState["ShiftIn"].ToString() == "Hr" ? (TimeSpan?)null : TimespanFormat(Convert.ToInt32(ViewState["ShiftIn"].ToString()), Convert.ToInt32(ViewState["ShiftinMinutes"].ToString())),
                 ViewState["ShiftOut"].ToString() == "Hr" ? (TimeSpan?)null : TimespanFormat(Convert.ToInt32(ViewState["ShiftOut"].ToString()), Convert.ToInt32(ViewState["ShiftoutMinutes"].ToString())),
