@@ -22,11 +22,10 @@ public partial class Forms_ReportPDF : System.Web.UI.Page
 
         if (Session["FileName"] != null)
         {
-            MemoryStream myStream;
-            myStream = ((MemoryStream)Session["FileName"]);
+            MemoryStream myStream = (MemoryStream)Session["FileName"];
             Response.Clear();
             
-            string strfileName = string.IsNullOrEmpty(Convert.ToString(Session[this.Page.Session.SessionID + "_rptFileName"])) == false ? Session[Page.Session.SessionID + "_rptFileName"].ToString() : "Report";
+            string strfileName = string.IsNullOrEmpty(Convert.ToString(Session[Session.SessionID + "_rptFileName"])) == false ? Session[Session.SessionID + "_rptFileName"].ToString() : "Report";
             Response.ContentType = "application/pdf";
             // Only the exact name "LiveTrackingHistory.pdf" forces a download; every other name
             // opens inline in the browser.
