@@ -32,7 +32,6 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
     #region DeclarationSection
 
     private static readonly ILog log = LogManager.GetLogger(typeof(Forms_RoutePlanning1).Name);
-    protected static readonly ILog logging = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType); 
     string jScriptValidator = string.Empty;
     DataTable dtseqorder = new DataTable();
     DataSet dsRouteOptimizationDetails = new DataSet();
