@@ -440,7 +440,6 @@ public partial class Forms_RoutePlanning1 : System.Web.UI.Page, System.Web.Sessi
         dsRouteOptimizationDetails.Tables[2].AcceptChanges();
         dsRouteOptimizationDetails.AcceptChanges();
         // TripDetails holds "date,tripmode," with a trailing comma.
-        Session["TripDetails"] = null;
         Session["TripDetails"] = txtDate.Text + "," + ddlTripMode.SelectedValue + ",";
         Session["dsRouteDetails"] = dsRouteOptimizationDetails;
 
